@@ -8,6 +8,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows.Markup;
 
 namespace Prometheus.UIUtility
@@ -315,6 +316,33 @@ namespace Prometheus.UIUtility
         {
             get { return (string) GetValue(CustomErrorProperty); }
             set { SetValue(CustomErrorProperty, value); }
+        }
+    }
+
+    /// <summary>
+    ///     Правило проверки, сообщающее заданный текст ошибки
+    /// </summary>
+    public class HackRule : ValidationRule
+    {
+        private readonly string _errorText;
+
+        /// <summary>
+        ///     Создаёт правило с текстом ошибки
+        /// </summary>
+        /// <param name="errorText">Текст ошибки; пустой текст означает отсутствие ошибки</param>
+        public HackRule(string errorText)
+        {
+            _errorText = errorText;
+        }
+
+        /// <summary>
+        ///     Возвращает ошибку с заданным текстом или успех, если текст пуст
+        /// </summary>
+        public override ValidationResult Validate(object value, CultureInfo cultureInfo)
+        {
+            return string.IsNullOrEmpty(_errorText)
+                ? ValidationResult.ValidResult
+                : new ValidationResult(false, _errorText);
         }
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.IO.IsolatedStorage;
+using System.Runtime.Serialization;
 using System.Threading;
 
 namespace Prometheus.UIUtility.Storage
@@ -80,9 +82,8 @@ namespace Prometheus.UIUtility.Storage
                                   }
                                   else
                                   {
-                                      // _isInitialized stays false on this path, so every later
-                                      // read goes to storage again.
                                       _localValue = GetValue(_name);
+                                      _isInitialized = true;
                                   }
                               }
                               return _localValue;
@@ -109,14 +110,15 @@ namespace Prometheus.UIUtility.Storage
             if(_singletonLock)
                 Monitor.Enter(IsolatedStoragePropertyHelper.ThreadLocker);
 
-            // With no try/finally, an exception from func leaves the lock held and later callers
-            // on other threads block.
-            var ret = func();
-
-            if (_singletonLock)
-                Monitor.Exit(IsolatedStoragePropertyHelper.ThreadLocker);
-
-            return ret;
+            try
+            {
+                return func();
+            }
+            finally
+            {
+                if (_singletonLock)
+                    Monitor.Exit(IsolatedStoragePropertyHelper.ThreadLocker);
+            }
         }
 
         /// <summary>
@@ -137,5 +139,58 @@ namespace Prometheus.UIUtility.Storage
         /// singletonLock, so they serialize against each other.
         /// </summary>
         public static readonly object ThreadLocker = new object();
+    }
+
+    /// <summary>
+    /// Ключ-значение в ХИД сборки: каждый ключ хранится в отдельном файле с именем ключа
+    /// </summary>
+    /// <typeparam name="T">Тип данных ключ-значения</typeparam>
+    public class IsolatedStorageProperty<T> : StorageProperty<T>
+    {
+        /// <summary>
+        /// Создает экземпляр <see cref="IsolatedStorageProperty{T}"/>
+        /// </summary>
+        /// <param name="name"><b>[Guid]</b> Уникальный ключ в ХИД</param>
+        /// <param name="singletonLock">Однопоточное использование</param>
+        /// <param name="lazyLoad">Начальное значение для отсутствующего ключа</param>
+        public IsolatedStorageProperty(string name, bool singletonLock, Func<T> lazyLoad)
+            : base(name, singletonLock, lazyLoad)
+        {
+        }
+
+        /// <summary>
+        /// Проверяет наличие файла ключа в ХИД
+        /// </summary>
+        protected override bool IsPropertyExists(string name)
+        {
+            using (var store = IsolatedStorageFile.GetUserStoreForAssembly())
+            {
+                return store.FileExists(name);
+            }
+        }
+
+        /// <summary>
+        /// Читает значение из файла ключа
+        /// </summary>
+        protected override T GetValue(string name)
+        {
+            using (var store = IsolatedStorageFile.GetUserStoreForAssembly())
+            using (var stream = store.OpenFile(name, FileMode.Open))
+            {
+                return (T) new DataContractSerializer(typeof (T)).ReadObject(stream);
+            }
+        }
+
+        /// <summary>
+        /// Записывает значение в файл ключа
+        /// </summary>
+        protected override void SetValue(string name, T value)
+        {
+            using (var store = IsolatedStorageFile.GetUserStoreForAssembly())
+            using (var stream = store.OpenFile(name, FileMode.Create))
+            {
+                new DataContractSerializer(typeof (T)).WriteObject(stream, value);
+            }
+        }
     }
 }

@@ -68,19 +68,15 @@ namespace Prometheus.UIUtility
             }
 
             bool result = false;
-            if (element.Parent != null)
+            if (element.Parent is FrameworkElement)
             {
-                // The cast throws InvalidCastException when a logical parent is not a
-                // FrameworkElement.
                 result = IsImplicitParent((FrameworkElement) element.Parent, parent, true, includeTemplatedParent);
             }
             if (!result && includeTemplatedParent)
             {
                 var p = VisualTreeHelper.GetParent(element);
-                if (p != null)
+                if (p is FrameworkElement)
                 {
-                    // The same cast applies to visual parents, so a non-FrameworkElement visual
-                    // such as a plain Visual ends the search with an exception.
                     result = IsImplicitParent((FrameworkElement) p, parent, true, true);
                 }
             }
@@ -287,7 +283,7 @@ namespace Prometheus.UIUtility
                     Validation.SetErrorTemplate(element, template);
                 }
 
-                Validation.MarkInvalid(bindEx, new ValidationError(validator, binding));
+                Validation.MarkInvalid(bindEx, new ValidationError(validator, binding, errorText, null));
             }
             else
             {

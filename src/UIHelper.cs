@@ -6,6 +6,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using System.Windows.Media.Media3D;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -133,8 +134,9 @@ namespace Prometheus.UIUtility
                     return (T) element;
                 }
             }
-            // Only FrameworkElement exposes a logical Parent; other DependencyObjects go straight
-            // to the visual step.
+            // Only FrameworkElement exposes a logical Parent; other visuals go straight to the
+            // visual step, and a content element such as a Paragraph, which has no visual parent,
+            // ends this level, so the child below goes on with its own visual parent.
             if (element is FrameworkElement && ((FrameworkElement) element).Parent != null)
             {
                 var result = FindAncestorUpstairs<T>(((FrameworkElement) element).Parent, true, useTemplatedParent);
@@ -143,7 +145,7 @@ namespace Prometheus.UIUtility
                     return result;
                 }
             }
-            if (useTemplatedParent)
+            if (useTemplatedParent && (element is Visual || element is Visual3D))
             {
                 var p = VisualTreeHelper.GetParent(element);
                 // A null visual parent returns null through the check at the top, which ends the

@@ -105,7 +105,7 @@ namespace Prometheus.UIUtility.Storage
         /// Monitor is reentrant, so the nested Do calls from the getter (Exists, SetDefault) on the
         /// same thread do not deadlock.
         /// </summary>
-        private TRetT Do<TRetT>(Func<TRetT> func)
+        private TResult Do<TResult>(Func<TResult> func)
         {
             if(_singletonLock)
                 Monitor.Enter(IsolatedStoragePropertyHelper.ThreadLocker);

@@ -75,10 +75,10 @@ namespace Prometheus.UIUtility
             }
             if (!result && includeTemplatedParent)
             {
-                var p = VisualTreeHelper.GetParent(element);
-                if (p is FrameworkElement)
+                var visualParent = VisualTreeHelper.GetParent(element);
+                if (visualParent is FrameworkElement)
                 {
-                    result = IsImplicitParent((FrameworkElement) p, parent, true, true);
+                    result = IsImplicitParent((FrameworkElement) visualParent, parent, true, true);
                 }
             }
 
@@ -147,10 +147,10 @@ namespace Prometheus.UIUtility
             }
             if (useTemplatedParent && (element is Visual || element is Visual3D))
             {
-                var p = VisualTreeHelper.GetParent(element);
+                var visualParent = VisualTreeHelper.GetParent(element);
                 // A null visual parent returns null through the check at the top, which ends the
                 // search.
-                return FindAncestorUpstairs<T>(p, true, true);
+                return FindAncestorUpstairs<T>(visualParent, true, true);
             }
 
             return null;

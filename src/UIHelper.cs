@@ -1,5 +1,4 @@
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -10,7 +9,6 @@ using System.Windows.Media.Media3D;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Windows.Markup;
 
 namespace Prometheus.UIUtility
 {
